@@ -107,9 +107,9 @@ namespace FlexUnit.Logging
 		/// </summary>
 		public void Log(LogLevel logLevel, string message)
 		{
-			// Off and All are filter settings only; passing them as a message level throws
+			// None and All are filter settings only; passing them as a message level throws
 			// ArgumentException.
-			if (logLevel == LogLevel.Off || logLevel == LogLevel.All)
+			if (logLevel == LogLevel.None || logLevel == LogLevel.All)
 				throw new ArgumentException("The level " + logLevel + 
 					" may not be assigned to a message, but may only be used as a filter setting.");
 
@@ -231,8 +231,9 @@ namespace FlexUnit.Logging
         {
             LogMessage logMessage = null;
 
-            // After a stop the loop runs while messages remain, draining the queue before it ends.
-            while (m_continueLogging || logMessage != null)
+            // The body runs at least once, and after a stop it repeats while messages remain, so
+            // the queue is drained before the thread ends even if the stop came first.
+            do
             {
                 logMessage = null;
 
@@ -266,6 +267,7 @@ namespace FlexUnit.Logging
 					}
 				}
 			}
+			while (m_continueLogging || logMessage != null);
 		}
 		#endregion
 	}

@@ -621,7 +621,7 @@ namespace Zentevik.FlexUnit
 
       // i persists across waits and starts at 0, so commands recorded before the call also count.
       // A command that has already arrived returns at once.
-      for (int i = 0;; ++i)
+      for (int i = 0;;)
       {
         lock (receivedCommandsLock)
         {
@@ -651,7 +651,8 @@ namespace Zentevik.FlexUnit
           if (msRemaining > 0)
           {
             // Waiting releases the lock so the handler can add and pulse. After a pulse or a
-            // timeout the loop rescans from i and recomputes the time left.
+            // timeout the scan resumes at entry i, the first one not yet checked, and the time
+            // left is recomputed.
             Monitor.Wait(receivedCommandsLock, msRemaining);
           }
           else

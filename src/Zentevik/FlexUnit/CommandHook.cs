@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Zentevik.FlexUnit
 {
     /// <summary>
-    /// Ordered chain of hooks run for each received command in the order they were added.
+    /// Ordered chain of hooks run for each sent and received command in the order they were added.
     /// </summary>
     public class CommandHook
     {
@@ -44,7 +44,7 @@ namespace Zentevik.FlexUnit
             foreach (CommandHookDelegate hook in delegatesHook)
             {
                 // An exception in one hook stops the later hooks and reaches the caller of
-                // Flex.Receive.
+                // Flex.Send or Flex.Receive.
                 hook(cmd, port);
             }
         }

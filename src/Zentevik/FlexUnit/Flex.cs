@@ -169,6 +169,13 @@ namespace Zentevik.FlexUnit
         /// <param name="command">The command to send.</param>
         public static void Send(Command command, Port port)
         {
+            // A blocked command is not sent, so its port is not opened and nothing is logged.
+            if (CommandFilter.Filter(command, port) == FilterResult.Block)
+            {
+                return;
+            }
+            CommandHook.Invoke(command, port);
+
             // The port is opened lazily, so a port closed after being added is reopened on the
             // next send.
             if (!port.IsOpen())

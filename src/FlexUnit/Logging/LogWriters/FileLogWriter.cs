@@ -93,14 +93,12 @@ namespace FlexUnit.Logging.LogWriters
         private string UniqueFileName(string path)
         {
             string directory = Path.GetDirectoryName(path) ?? "";
-            // hh is the 12-hour clock, so a morning run and an evening run can share a stamp, e.g.
-            // flexlog_20240101-023000.
-            string extCore = Path.Combine(directory, Path.GetFileNameWithoutExtension(path) + "_" + DateTime.Now.ToString("yyyyMMdd-hhmmss"));
+            string extCore = Path.Combine(directory, Path.GetFileNameWithoutExtension(path) + "_" + DateTime.Now.ToString("yyyyMMdd-HHmmss"));
             string extension = Path.GetExtension(path);
             
             string unique = extCore + extension;
             int freeserial = 0;
-            // Serials start at 1, e.g. flexlog_20240101-023000_1.txt.
+            // Serials start at 1, e.g. flexlog_20240101-143000_1.txt.
             while (File.Exists(unique))
             {
                 ++freeserial;

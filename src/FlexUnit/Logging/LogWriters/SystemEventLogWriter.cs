@@ -20,9 +20,8 @@ namespace FlexUnit.Logging.LogWriters
         /// <param name="msg">Message to be written to the event log.</param>
         public void Write(LogMessage msg)
         {
-            // The source name includes the message id, so each message uses a new event source
-            // name.
-            EventLog eventLog = new EventLog("Application", ".", "FlexUnit (" + msg.Id + ")");
+            // Every entry uses the one event source "FlexUnit"; the message id is in the entry text.
+            EventLog eventLog = new EventLog("Application", ".", "FlexUnit");
             eventLog.WriteEntry(msg.Id + " - " + msg.Message);
             eventLog.Close();
         }

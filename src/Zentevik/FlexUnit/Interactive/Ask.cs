@@ -46,7 +46,7 @@ namespace Zentevik.FlexUnit.Interactive
 				Flex.Logger.Info("OPTION:\t["+index +"] "+answers[index]);
 			}
 			// The answer indexes answers directly, so it must be below answers.Length; on a
-			// timeout the dialog returns its initial selection, which is 0.
+			// timeout the dialog returns defaultAnswer.
 			Flex.Logger.Info("ANSWER:\t=> ["+answer +"] "+answers[answer]);
 
 			// The answer is returned only after logging, so the log holds the question even if the
@@ -200,8 +200,8 @@ namespace Zentevik.FlexUnit.Interactive
 				"Yes", 
 				"No"
 				);
-			// Any index other than 0, including a timeout that leaves the selection at 0, maps
-			// back by position; a timeout therefore reads as Yes.
+			// The index maps back by position; a timeout returns defaultSelection, so it reads as
+			// defaultAnswer.
 			return (selection==0) ? Answer.Yes : Answer.No;
 		}
 
@@ -296,11 +296,10 @@ namespace Zentevik.FlexUnit.Interactive
 
 			// log the question and the response
 			Flex.Logger.Info("ASKVAL:\t" + msg);
-			// On a timeout the dialog value is never set from the text box, so the logged answer
-			// can be null.
+			// On a timeout the dialog returns defaultAnswer, which is logged as the answer.
 			Flex.Logger.Info("ANSWER:\t" + answer);
 
-			// The caller receives the same value that was logged, possibly null after a timeout.
+			// The caller receives the same value that was logged, defaultAnswer after a timeout.
 			return answer;
 		}
 
@@ -346,9 +345,8 @@ namespace Zentevik.FlexUnit.Interactive
 		#endregion					// Constructors
 
 		/// <summary>
-		/// The dialog title uses the method two frames up, so this must only be called directly
-		/// from a public Ask method that the test calls itself; any extra wrapper layer changes the
-		/// name shown.
+		/// The dialog title names the first method up the stack that is not Ask's own, so any
+		/// overload may be used.
 		/// </summary>
 		private static uint SelectionDialog(int timeout,
 			string msg,
@@ -358,8 +356,10 @@ namespace Zentevik.FlexUnit.Interactive
 		{
 			// Get object that represents the calling method
 			StackTrace t = new StackTrace();
-			// Frame 0 is this method and frame 1 is the Ask method, so frame 2 is the test method.
-			StackFrame f = t.GetFrame(2);
+			// Ask's own frames are skipped, so the first other frame is the method that called Ask.
+			int depth = 0;
+			while (t.GetFrame(depth).GetMethod().DeclaringType == typeof(Ask)) ++depth;
+			StackFrame f = t.GetFrame(depth);
 			string testTitle = "User input for test " + f.GetMethod( ).Name;
 
 			// Run dialog
@@ -373,14 +373,16 @@ namespace Zentevik.FlexUnit.Interactive
 		}
 
 		/// <summary>
-		/// Same frame rule as SelectionDialog: must be reached from the test in exactly two calls.
+		/// Same frame rule as SelectionDialog: the title names the method that called Ask.
 		/// </summary>
 		private static string ValueDialog(int timeout, string msg, string defaultAnswer)
 		{
 			// Get object that represents the calling method
 			StackTrace t = new StackTrace();
-			// Frame 2 is the caller of Value, which gives the test method name.
-			StackFrame f = t.GetFrame(2);
+			// Skips Ask's own frames, as SelectionDialog does.
+			int depth = 0;
+			while (t.GetFrame(depth).GetMethod().DeclaringType == typeof(Ask)) ++depth;
+			StackFrame f = t.GetFrame(depth);
 			string testTitle = "User input for test " + f.GetMethod( ).Name;
 
 			// Run dialog

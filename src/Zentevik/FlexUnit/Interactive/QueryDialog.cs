@@ -44,6 +44,8 @@ namespace Zentevik.FlexUnit.Interactive
 			string defaultAnswer)
 		{
 			mode = Mode.Value;
+			// The default stands until OK is clicked, so a timeout gives it back.
+			answerValue = defaultAnswer;
 			InitDialog(title);
 
 			SetMessage(msg);
@@ -82,6 +84,8 @@ namespace Zentevik.FlexUnit.Interactive
 			params string[] answers)
 		{
 			mode = Mode.Selection;
+			// The default stands until a button is clicked, so a timeout gives it back.
+			answerSelected = defaultAnswer;
 			InitDialog(title);
 
 			SetMessage(msg);
@@ -335,7 +339,7 @@ namespace Zentevik.FlexUnit.Interactive
 
 		private void autoCloseTimer_Tick(object sender, System.EventArgs e)
 		{
-			// After the timeout no answer is stored, so Selection stays 0 and Value stays null.
+			// No answer is stored here, so Selection and Value keep the default answer.
 			this.autoCloseTimer.Stop();
 			this.FormClosing -=new FormClosingEventHandler(QueryDialog_FormClosing);
 			// Cancel closes the dialog the same way a click does; callers do not check the result.

@@ -33,6 +33,8 @@ namespace Zentevik.FlexUnit.Ports
 
         public override void Open()
         {
+            // Close sets closing, so a reopened port must clear it to read again.
+            closing = false;
             serialPort.Open();
             serialPort.DiscardInBuffer();
             serialPort.DiscardOutBuffer();
