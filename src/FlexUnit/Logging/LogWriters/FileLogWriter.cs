@@ -98,7 +98,7 @@ namespace FlexUnit.Logging.LogWriters
             
             string unique = extCore + extension;
             int freeserial = 0;
-            // Serials start at 1, e.g. flexlog_20240101-143000_1.txt.
+            // Serials start at 1, e.g. flexlog_20240101-023000_1.txt.
             while (File.Exists(unique))
             {
                 ++freeserial;
