@@ -40,6 +40,22 @@ namespace Zentevik.FlexUnit.Tests
         }
 
         [Fact]
+        public void HistoryBuiltFromAnArrayOfCommandsCanBeSearched()
+        {
+            using (new FlexSession("D", "D=dummy:"))
+            {
+                CommandHistory history = new CommandHistory(new[]
+                {
+                    new CommandHistory.ReceivedCommand(null, Ready, null),
+                    new CommandHistory.ReceivedCommand(null, Status, null)
+                });
+
+                Assert.Equal(1, history.IndexOf(Status));
+                history.WaitForCommand(Status, 0);
+            }
+        }
+
+        [Fact]
         public void SubsetAndIndexOfMatchByCommandAndByPort()
         {
             using (new FlexSession("A", "A=dummy:", "B=dummy:"))

@@ -88,6 +88,46 @@ namespace Zentevik.FlexUnit.Tests
         }
 
         [Fact]
+        public void TcpPortReceivesAgainAfterEitherSideClosedTheConnection()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+                using (new FlexSession("Dev", "Dev=tcp://127.0.0.1:" + port + "?timeout=1000"))
+                {
+                    Port dev = Flex.Port("Dev");
+                    listener.AcceptTcpClient().Close();
+                    for (int i = 0; i < 100 && dev.IsOpen(); ++i) Thread.Sleep(20);
+                    Assert.False(dev.IsOpen());
+
+                    // Closed while its read is pending and reopened at once: the old read must
+                    // leave the new connection alone. The race needs many rounds to show.
+                    Flex.Send(new Command("dev", "status"));
+                    for (int round = 0; round < 2000; ++round)
+                    {
+                        using (listener.AcceptTcpClient())
+                        {
+                            dev.Close();
+                            Flex.Send(new Command("dev", "status"));
+                            Assert.True(dev.IsOpen());
+                        }
+                    }
+                    using (TcpClient device = listener.AcceptTcpClient())
+                    {
+                        Write(device.GetStream(), "[dev,ready|0380]\r");
+                        Assert.True(Flex.Receive(2000) == new Command("dev", "ready"));
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void TcpPortWithNobodyListeningTimesOut()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

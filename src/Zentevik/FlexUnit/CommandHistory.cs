@@ -25,6 +25,11 @@ namespace Zentevik.FlexUnit
     private List<ReceivedCommand> receivedCommands = new List<ReceivedCommand>();
 
     /// <summary>
+    /// Private count of Clear calls, so a waiting thread knows to scan the history from the start
+    /// </summary>
+    private int clearCount = 0;
+
+    /// <summary>
     /// Private member indicating whether the command history is recording commands from all ports
     /// </summary>
     private bool isRecording = false;
@@ -264,8 +269,8 @@ namespace Zentevik.FlexUnit
     public CommandHistory(IList<ReceivedCommand> commandList)
     {
       // A List<ReceivedCommand> passed in is kept as the same instance, not copied, so changes
-      // made through either reference are seen by both.
-      receivedCommands = commandList as List<ReceivedCommand>;
+      // made through either reference are seen by both. Any other list is copied.
+      receivedCommands = commandList as List<ReceivedCommand> ?? new List<ReceivedCommand>(commandList);
       // Ports are captured once here, and StartRecording subscribes only to this list, so ports
       // that appear later are not recorded.
       ports = new List<Port>(Flex.Ports());
@@ -514,6 +519,7 @@ namespace Zentevik.FlexUnit
       {
         // Removes entries even while recording continues; the subscriptions stay in place.
         receivedCommands.Clear();
+        ++clearCount;
       }
 
       // log message
@@ -621,13 +627,18 @@ namespace Zentevik.FlexUnit
 
       // i persists across waits and starts at 0, so commands recorded before the call also count.
       // A command that has already arrived returns at once.
-      for (int i = 0;;)
+      for (int i = 0, clears = clearCount;;)
       {
         lock (receivedCommandsLock)
         {
           // Look through all commands to check for a match.
-          // Since the commands are never removed, there's no
-          // need to loop through data that's already been checked.
+          // Commands are only removed by Clear, so unless a Clear came in
+          // between, there's no need to loop through data that's already been checked.
+          if (clears != clearCount)
+          {
+            clears = clearCount;
+            i = 0;
+          }
           while (i < receivedCommands.Count)
           {
             // Search for a command that's in the commands array.
@@ -746,9 +757,9 @@ namespace Zentevik.FlexUnit
       lock (receivedCommandsLock)
       {
         receivedCommands.Add(command);
-        // Pulse is sent while the lock is held, so a thread waiting in WaitForAnyCommand wakes to
-        // find the new entry.
-        Monitor.Pulse(receivedCommandsLock);
+        // PulseAll is sent while the lock is held, so every thread waiting in WaitForAnyCommand
+        // wakes to find the new entry.
+        Monitor.PulseAll(receivedCommandsLock);
       }
     }
   }

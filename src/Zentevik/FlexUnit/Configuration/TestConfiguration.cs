@@ -119,9 +119,9 @@ namespace Zentevik.FlexUnit.Configuration
 
       StreamReader sr;
 
-      // Open the config file for reading.
-      sr = new StreamReader(path);
-
+      // Open the config file for reading. The using closes it on every path, also when a repeated
+      // name or a failed include throws.
+      using (sr = new StreamReader(path))
       if (sr != null)
       {
         // Parse the entries into name-value pairs.
@@ -179,8 +179,6 @@ namespace Zentevik.FlexUnit.Configuration
               lineCount);
           }
         }
-
-        sr.Close();
       }
     }
 
@@ -249,8 +247,9 @@ namespace Zentevik.FlexUnit.Configuration
             ports[itemId] = itemValue;
             break;
           case KEY_TIMEOUT:
-            // We use 'uint' here to ensure we don't end up negative
-            timeout = (int) uint.Parse(itemValue, CultureInfo.InvariantCulture);
+            // We use 'uint' here to ensure we don't end up negative, and a checked cast so a value
+            // above int.MaxValue throws OverflowException instead of wrapping
+            timeout = checked((int) uint.Parse(itemValue, CultureInfo.InvariantCulture));
             break;
           case KEY_DEFAULTPORT:
             defaultPort = itemValue;

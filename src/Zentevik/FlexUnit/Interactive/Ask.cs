@@ -363,13 +363,15 @@ namespace Zentevik.FlexUnit.Interactive
 			string testTitle = "User input for test " + f.GetMethod( ).Name;
 
 			// Run dialog
-			QueryDialog dialog = new QueryDialog(timeout, testTitle, msg, mode, defaultAnswer, answers);
-			// ShowDialog blocks the calling thread until an answer or the timeout closes the
-			// dialog.
-			dialog.ShowDialog();
+			using (QueryDialog dialog = new QueryDialog(timeout, testTitle, msg, mode, defaultAnswer, answers))
+			{
+				// ShowDialog blocks the calling thread until an answer or the timeout closes the
+				// dialog.
+				dialog.ShowDialog();
 
-			// Return index of the selected button.
-			return dialog.Selection;
+				// Return index of the selected button; the dialog is disposed after it is read.
+				return dialog.Selection;
+			}
 		}
 
 		/// <summary>
@@ -386,12 +388,14 @@ namespace Zentevik.FlexUnit.Interactive
 			string testTitle = "User input for test " + f.GetMethod( ).Name;
 
 			// Run dialog
-			QueryDialog dialog = new QueryDialog(timeout, testTitle, msg, defaultAnswer);
-			// Blocks until OK is clicked or the timeout closes the dialog.
-			dialog.ShowDialog();
+			using (QueryDialog dialog = new QueryDialog(timeout, testTitle, msg, defaultAnswer))
+			{
+				// Blocks until OK is clicked or the timeout closes the dialog.
+				dialog.ShowDialog();
 
-			// Return value of the text control.
-			return dialog.Value;
+				// Return value of the text control, read before the dialog is disposed.
+				return dialog.Value;
+			}
 		}
 	}
 }

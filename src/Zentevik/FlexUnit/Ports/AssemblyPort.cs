@@ -71,11 +71,21 @@ namespace Zentevik.FlexUnit.Ports
 			receiveFunction = commandReceivedFunction;
 			// A separate domain allows the hosted assembly to be unloaded in Close.
 			domain = AppDomain.CreateDomain("Testharness", null, AppDomain.CurrentDomain.SetupInformation);
-			ObjectHandle oh = domain.CreateInstance(assemblyName, className);
-			connection = (IAssemblyConnection) oh.Unwrap();
-			// DataReceived must be registered before any data arrives; partial text is buffered
-			// until a '\r'.
-			connection.Start(DataReceived);
+			try
+			{
+				ObjectHandle oh = domain.CreateInstance(assemblyName, className);
+				connection = (IAssemblyConnection) oh.Unwrap();
+				// DataReceived must be registered before any data arrives; partial text is buffered
+				// until a '\r'.
+				connection.Start(DataReceived);
+			}
+			catch
+			{
+				// A harness that fails to load or start has its domain unloaded before the error
+				// goes on.
+				AppDomain.Unload(domain);
+				throw;
+			}
 		}
 
 		public void Close()

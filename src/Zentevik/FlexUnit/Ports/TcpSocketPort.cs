@@ -48,8 +48,8 @@ namespace Zentevik.FlexUnit.Ports
                 System.Threading.WaitHandle wh = ar.AsyncWaitHandle;
                 try
                 {
-                    // On timeout the client is closed and dropped before throwing, so a later Open
-                    // starts over.
+                    // On timeout or error the client is closed and dropped before throwing, so a
+                    // later Open starts over.
                     if ( !ar.AsyncWaitHandle.WaitOne( TimeSpan.FromMilliseconds(timeout), false ) )
                     {
                         // No error, but operation didn't complete within time.
@@ -59,11 +59,13 @@ namespace Zentevik.FlexUnit.Ports
                         throw new System.TimeoutException(String.Format("Could not open the port ({0}:{1}) within the required time.", uri.Host, uri.Port));
                     }
                     // EndConnect raises the connect error, which is then reported as a
-                    // TimeoutException.
+                    // TimeoutException after the failed client is closed and dropped.
                     client.EndConnect( ar );
                 }
                 catch ( System.Net.Sockets.SocketException ex )
                 {
+                    client.Close();
+                    client = null;
                     throw new System.TimeoutException(String.Format("Could not open the port ({0}:{1}) within the required time.", uri.Host, uri.Port), ex);
                 }
                 finally
@@ -75,8 +77,9 @@ namespace Zentevik.FlexUnit.Ports
 
             stream = client.GetStream();
 
-            // Start a async stream read.
-            stream.BeginRead( bufData, 0, bufData.Length, new AsyncCallback(DataReceived), null );
+            // Start a async stream read; the stream is handed on, so a read pending on a closed
+            // stream never touches the stream of a reopened port.
+            stream.BeginRead( bufData, 0, bufData.Length, new AsyncCallback(DataReceived), stream );
         }
 
         public override bool IsOpen()
@@ -96,6 +99,7 @@ namespace Zentevik.FlexUnit.Ports
 			if (stream != null)
             {
                 stream.Close();
+                stream = null;
             }
 			
 			if (client != null)
@@ -108,7 +112,8 @@ namespace Zentevik.FlexUnit.Ports
 
         public override void Send(Command command)
         {
-            // Before Open, sends are dropped silently and no CommandSent event is raised.
+            // Before Open and after Close, sends are dropped silently and no CommandSent event is
+            // raised.
             if ( null != stream )
             {
                 Send(SerialPacket.Compose(command, true));
@@ -135,23 +140,39 @@ namespace Zentevik.FlexUnit.Ports
         /// </param>
         private void DataReceived(IAsyncResult ar)
         {
+            NetworkStream stream = (NetworkStream) ar.AsyncState;
+
             // Once the stream is closed, the callback ends here and no new read is started.
             if ( !stream.CanRead ) return;
 
             int bytesRead = 0;
             try
             {
-                // IOException marks a dropped connection; afterwards IsOpen reports false, so Flex
-                // reopens the port on the next use.
+                // IOException marks a dropped connection, and no bytes read a connection the peer
+                // closed; afterwards IsOpen reports false, so Flex reopens the port on the next use.
                 bytesRead = stream.EndRead(ar);
             }
             catch ( System.IO.IOException )
             {
-                // The socket probably closed before anything was read,
-                // so close the stream and the client.
+            }
+            catch ( ObjectDisposedException )
+            {
+                // Close ran after the check above; the stream is closed.
+            }
+
+            if ( 0 == bytesRead )
+            {
+                // The socket closed before anything was read, so close the stream, and the client
+                // unless the port was closed or reopened in the meantime. The fields are cleared
+                // first, so IsOpen reports false only when Open can start over.
+                if ( this.stream == stream )
+                {
+                    TcpClient droppedClient = client;
+                    this.stream = null;
+                    client = null;
+                    droppedClient.Close();
+                }
                 stream.Close();
-                client.Close();
-                client = null;
                 return;
             }
 
@@ -189,7 +210,7 @@ namespace Zentevik.FlexUnit.Ports
             // Start another async stream read if stream is still connected.
             if ( stream.CanRead && 0 < bytesRead)
             {
-                stream.BeginRead( bufData, 0, bufData.Length, new AsyncCallback(DataReceived), null );
+                stream.BeginRead( bufData, 0, bufData.Length, new AsyncCallback(DataReceived), stream );
             }
         }
 
