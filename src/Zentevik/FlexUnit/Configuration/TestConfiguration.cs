@@ -127,30 +127,30 @@ namespace Zentevik.FlexUnit.Configuration
         // Parse the entries into name-value pairs.
         int lineCount = 0;
 
-        for (string logUnit;
-          (logUnit = sr.ReadLine()) != null;
+        for (string line;
+          (line = sr.ReadLine()) != null;
           )
         {
           ++lineCount;
           // Trimming lets indented comments and Include lines be recognised.
-          logUnit = logUnit.Trim();
+          line = line.Trim();
 
           // Ignore empty rows and comments.
-          if ((logUnit.Length == 0) || logUnit.StartsWith("#", StringComparison.Ordinal))
+          if ((line.Length == 0) || line.StartsWith("#", StringComparison.Ordinal))
           {
             continue;
           }
 
           // Any line starting with "Include" is an include. For example, "Include common.cfg"
           // reads common.cfg.
-          if ( logUnit.StartsWith( KEYWORD_INCLUDE, StringComparison.Ordinal ) )
+          if ( line.StartsWith( KEYWORD_INCLUDE, StringComparison.Ordinal ) )
           {
-            Include( logUnit.Substring( KEYWORD_INCLUDE.Length ).Trim(), basePath );
+            Include( line.Substring( KEYWORD_INCLUDE.Length ).Trim(), basePath );
             continue;
           }
 
           // Parse out the name and value.
-          string[] pair = logUnit.Split(new char[] { '=' }, 2);
+          string[] pair = line.Split(new char[] { '=' }, 2);
 
           string name  = pair[0].Trim();
           string value;
