@@ -204,8 +204,8 @@ namespace Zentevik.FlexUnit.Interactive
 				// Buttons are stacked vertically under the message, each 29 pixels below the one
 				// above.
 				button.Location = new System.Drawing.Point(QueryDialog.WINDOW_MARGIN, txtMessage.Bottom + QueryDialog.BUTTON_SPACING + num*(QueryDialog.BUTTON_SPACING+QueryDialog.BUTTON_HEIGHT));
-				// 26 is twice WINDOW_MARGIN, so buttons span the width between the margins.
-				button.Size = new System.Drawing.Size(ClientSize.Width-26, QueryDialog.BUTTON_HEIGHT);
+				// Buttons span the width between the margins.
+				button.Size = new System.Drawing.Size(ClientSize.Width-2*QueryDialog.WINDOW_MARGIN, QueryDialog.BUTTON_HEIGHT);
 				button.TabIndex = num;
 				// The tag holds the uint index that AnswerClick unboxes as uint.
 				button.Tag = (uint) num;
@@ -235,7 +235,7 @@ namespace Zentevik.FlexUnit.Interactive
 				txtMessage.Bottom + BUTTON_SPACING );
 			// Leaves room on the right for the OK button and one spacing.
 			txtValue.Size = new Size(
-				ClientSize.Width-26 - QueryDialog.BUTTON_MIN_WIDTH - QueryDialog.BUTTON_SPACING,
+				ClientSize.Width-2*QueryDialog.WINDOW_MARGIN - QueryDialog.BUTTON_MIN_WIDTH - QueryDialog.BUTTON_SPACING,
 				VALUE_HEIGHT );
 			txtValue.TabIndex = 0;
 			txtValue.Text = defaultAnswer;
