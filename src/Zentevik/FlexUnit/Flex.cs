@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FlexUnit.Logging;
+using FlexUnit.Logging.LogWriters;
 using Zentevik.FlexUnit.Configuration;
 using Zentevik.FlexUnit.Ports;
 
@@ -36,7 +37,7 @@ namespace Zentevik.FlexUnit
         /// Replaced by SetUp and set to null by TearDown, so Log and Port fail between TearDown and
         /// the next SetUp.
         /// </summary>
-        public static global::FlexUnit.Logging.Logger Logger
+        public static Logger Logger
         {
             get
             {
@@ -138,7 +139,7 @@ namespace Zentevik.FlexUnit
 
         private static Port defaultPort;
 
-        private static global::FlexUnit.Logging.Logger logger;
+        private static Logger logger;
         private static PortLogger portLogger;
 
         private static PortFactory portFactory = new PortFactory();
@@ -348,22 +349,22 @@ namespace Zentevik.FlexUnit
             Flex.enableReceive = enableReceive;
             configuration = testConfiguration;
 
-            logger = new global::FlexUnit.Logging.Logger();
+            logger = new Logger();
             portLogger = new PortLogger(logger);
 
             if ((testConfiguration.Loggers & LoggerTypes.Console) != 0)
             {
-                logger.AddWriter(new global::FlexUnit.Logging.LogWriters.ConsoleLogWriter());
+                logger.AddWriter(new ConsoleLogWriter());
             }
 
             if ((testConfiguration.Loggers & LoggerTypes.File) != 0)
             {
-                logger.AddWriter(new global::FlexUnit.Logging.LogWriters.FileLogWriter());
+                logger.AddWriter(new FileLogWriter());
             }
 
             if ((testConfiguration.Loggers & LoggerTypes.System) != 0)
             {
-                logger.AddWriter(new global::FlexUnit.Logging.LogWriters.SystemEventLogWriter());
+                logger.AddWriter(new SystemEventLogWriter());
             }            
 
 

@@ -10,9 +10,9 @@ namespace Zentevik.FlexUnit
     /// </summary>
     public class PortLogger
     {
-        private global::FlexUnit.Logging.Logger m_logger;
+        private Logger m_logger;
 
-        public PortLogger(global::FlexUnit.Logging.Logger logger)
+        public PortLogger(Logger logger)
         {
             m_logger = logger;
         }
