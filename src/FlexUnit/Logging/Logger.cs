@@ -93,7 +93,7 @@ namespace FlexUnit.Logging
                 m_disposed = true;
             }
 
-            GC.SuppressFinalize(true);
+            GC.SuppressFinalize(this);
         }
 		#endregion
 
