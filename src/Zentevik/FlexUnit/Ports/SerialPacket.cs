@@ -124,7 +124,7 @@ namespace Zentevik.FlexUnit.Ports
             foreach (char c in s)
             {
                 // Masking each step wraps at 16 bits, so the sum is taken modulo 65536.
-                checksum = ((checksum + (int)c) &  0xFFFF);
+                checksum = ((checksum + c) &  0xFFFF);
             }
             return (ushort)checksum;
         }
